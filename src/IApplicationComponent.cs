@@ -1,0 +1,13 @@
+namespace TelnoRo.WebStack.Modules.Container
+{
+    /// <summary>
+    /// Component tied to the application's lifetime: gets a start and an end notice, and can be
+    /// disposed.
+    /// </summary>
+    public interface IApplicationComponent
+    {
+        void BeginApplication();
+        void EndApplication();
+        void Dispose();
+    } 
+}

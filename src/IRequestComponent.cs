@@ -1,0 +1,13 @@
+namespace TelnoRo.WebStack.Modules.Container
+{
+    /// <summary>
+    /// Component tied to each web request: gets begin and end notices per request, and can be
+    /// disposed.
+    /// </summary>
+    public interface IRequestComponent
+    {
+        void BeginRequest();
+        void EndRequest();
+        void Dispose();
+    } 
+}

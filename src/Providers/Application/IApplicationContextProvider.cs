@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Web;
+
+namespace TelnoRo.WebStack.Modules.Container.Providers.Application {
+
+	/// <summary>
+	/// Shared application state: start flag and the list of live module instances.
+	/// </summary>
+	public interface IApplicationContextProvider {
+		bool ApplicationStarted { get; set; }
+		List<IHttpModule> LoadedModules { get; set; }
+	}
+}
