@@ -4,10 +4,7 @@ namespace TelnoRo.WebStack.Modules.Container
     /// Component tied to the application's lifetime: gets a start and an end notice, and can be
     /// disposed.
     /// </summary>
-    public interface IApplicationComponent
+    public interface IApplicationComponent : Components.IComponent
     {
-        void BeginApplication();
-        void EndApplication();
-        void Dispose();
     } 
 }

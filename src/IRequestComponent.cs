@@ -4,10 +4,7 @@ namespace TelnoRo.WebStack.Modules.Container
     /// Component tied to each web request: gets begin and end notices per request, and can be
     /// disposed.
     /// </summary>
-    public interface IRequestComponent
+    public interface IRequestComponent : Components.IComponent
     {
-        void BeginRequest();
-        void EndRequest();
-        void Dispose();
     } 
 }

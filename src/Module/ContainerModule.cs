@@ -22,7 +22,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     /// does.
     /// </summary>
     internal static string SessionKey = "Ninject Session Scope Sync Root";
-    private readonly IConfigurationProvider configurationProvider;
+    private readonly Configuration.IConfigurationProvider configurationProvider;
     private volatile StandardKernel container;
     public ISessionContextProvider SessionContextProvider;
 
@@ -33,7 +33,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
       }
     }
 
-    public ContainerModule(IConfigurationProvider configurationProvider,
+    public ContainerModule(Configuration.IConfigurationProvider configurationProvider,
       ISessionContextProvider sessionContextProvider,
       StandardKernel container,
       IApplicationContextProvider applicationContextProvider

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
+using Ninject;
 
 namespace TelnoRo.WebStack.Modules.Container.Providers.Application {
 
@@ -9,6 +10,7 @@ namespace TelnoRo.WebStack.Modules.Container.Providers.Application {
 		/// </summary>
 		static volatile List<IHttpModule> loadedModules = new List<IHttpModule> ();
 		private static volatile bool applicationStarted;
+		private static volatile StandardKernel kernel;
 
 		public  bool ApplicationStarted {
 			get { return applicationStarted; }
@@ -18,6 +20,11 @@ namespace TelnoRo.WebStack.Modules.Container.Providers.Application {
 		public List<IHttpModule> LoadedModules {
 			get { return loadedModules; }
 			set { loadedModules = value; }
+		}
+
+		public StandardKernel Kernel {
+			get { return kernel; }
+			set { kernel = value; }
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
+using Ninject;
 
 namespace TelnoRo.WebStack.Modules.Container.Providers.Application {
 
@@ -9,5 +10,6 @@ namespace TelnoRo.WebStack.Modules.Container.Providers.Application {
 	public interface IApplicationContextProvider {
 		bool ApplicationStarted { get; set; }
 		List<IHttpModule> LoadedModules { get; set; }
+		StandardKernel Kernel { get; set; }
 	}
 }
