@@ -23,7 +23,11 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     /// </summary>
     internal static string SessionKey = "Ninject Session Scope Sync Root";
     private readonly Configuration.IConfigurationProvider configurationProvider;
-    private volatile StandardKernel container;
+    /// <summary>
+    /// Static, so every module instance of the application uses the kernel that Application_Start
+    /// or Clear made.
+    /// </summary>
+    private static volatile StandardKernel container;
     public ISessionContextProvider SessionContextProvider;
 
     public ContainerModule() : base() {
@@ -40,7 +44,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
       ) : base(applicationContextProvider) {
       this.configurationProvider = configurationProvider;
       SessionContextProvider = sessionContextProvider;
-      this.container = container;
+      ContainerModule.container = container;
     }
 
     public void InSessionScope<T>(IBindingInSyntax<T> parent) {
