@@ -8,9 +8,22 @@ namespace TelnoRo.WebStack.Modules.Container.Providers.Session {
   /// Relays session start and end events from the ASP.NET session module, when one is loaded.
   /// </summary>
   internal class SessionContextProvider: ISessionContextProvider, IDisposable {
-    readonly SessionStateModule sessionModule;
+    readonly HttpApplication application;
+    SessionStateModule sessionModule;
 
+    /// <summary>
+    /// The session module is looked up at the first request: Mono fills application.Modules only
+    /// after every module's Init has returned, and reading it earlier leaves it empty.
+    /// </summary>
     public SessionContextProvider(HttpApplication application) {
+      this.application = application;
+      application.BeginRequest += application_BeginRequest;
+    }
+
+    private void application_BeginRequest(object sender, EventArgs e) {
+      if(sessionModule != null) {
+        return;
+      }
       // Null when no module is named "Session"; the events are then never raised.
       sessionModule = application.Modules["Session"] as SessionStateModule;
       if(sessionModule != null) {
