@@ -1,5 +1,4 @@
 using System;
-using System.Web;
 using TelnoRo.WebStack.Modules.Container.Components;
 using TelnoRo.WebStack.Modules.Container.Module;
 using Xunit;
