@@ -139,9 +139,11 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     }
 
     /// <summary>
-    /// Replaces the whole kernel; every binding, including those from configuration, is dropped.
+    /// Disposes and replaces the whole kernel; every binding, including those from configuration,
+    /// is dropped.
     /// </summary>
     internal void Clear() {
+      container.Dispose();
       container = new StandardKernel(new Ninject.Modules.INinjectModule[] { });
     }
 

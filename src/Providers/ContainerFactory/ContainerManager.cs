@@ -111,8 +111,9 @@ namespace TelnoRo.WebStack.Modules.Container.Providers.ContainerFactory
         }
         public void Clear()
         {
-            // Replaces the shared kernel with an empty one; earlier bindings and cached scoped
-            // instances are not carried over.
+            // Disposes the shared kernel, releasing its cached instances, and puts an empty one in
+            // its place; earlier bindings are not carried over.
+            this.Container.Dispose();
             this.Container = new StandardKernel();
         }
         public void Unregister(Type interfaceType)
