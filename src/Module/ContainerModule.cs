@@ -32,8 +32,8 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
 
     public ContainerModule() : base() {
       configurationProvider = new XmlConfigurationProvider();
-      if((object)container == null) {
-        container = new StandardKernel(new Ninject.Modules.INinjectModule[] { });
+      if(container == null) {
+        container = new StandardKernel();
       }
     }
 
@@ -48,20 +48,19 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     }
 
     public void InSessionScope<T>(IBindingInSyntax<T> parent) {
-      parent.InScope((Ninject.Activation.IContext context) => this.SessionScopeCallback(context));
+      parent.InScope(SessionScopeCallback);
     }
 
     /// <summary>
     /// Ensures the session holds a scope object, creating one on first access, and returns it.
     /// </summary>
     private object SessionScopeCallback(Ninject.Activation.IContext context) {
-      object obj = SessionContextProvider.GetSessionStateValue(SessionKey);
-      if (obj == null) {
+      object scope = SessionContextProvider.GetSessionStateValue(SessionKey);
+      if (scope == null) {
         SessionContextProvider.SetSessionStateValue(SessionKey, new object());
       }
-      var obj2 = SessionContextProvider.GetSessionStateValue(SessionKey) ??
+      return SessionContextProvider.GetSessionStateValue(SessionKey) ??
         SessionContextProvider.SetSessionStateValue(SessionKey, new object());
-      return obj2;
     }
 
     /// <summary>
@@ -96,7 +95,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     /// </summary>
     internal void RegisterTypeToInterfacesAsSessionScoped(Type fromType, Type[] interfaces) {
       //GET SELF
-      this.InSessionScope<object>(container.Bind(fromType).ToSelf());
+      InSessionScope(container.Bind(fromType).ToSelf());
       //GET INTERFACES
       foreach (var i in interfaces) {
         container.Bind(i).ToMethod(ctx => ctx.Kernel.Get(fromType));
@@ -144,7 +143,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     /// </summary>
     internal void Clear() {
       container.Dispose();
-      container = new StandardKernel(new Ninject.Modules.INinjectModule[] { });
+      container = new StandardKernel();
     }
 
     internal void Unregister(Type interfaceType) {
@@ -171,9 +170,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     /// instances of the current scope.
     /// </summary>
     internal List<IComponent> GetComponents<T>() where T : IComponent {
-      var components = from component in container.GetAll(typeof(T)).Cast<IComponent>()
-                       select component;
-      return components.ToList();
+      return container.GetAll(typeof(T)).Cast<IComponent>().ToList();
     }
 
     internal void StartComponents<T>() where T : IComponent {
@@ -198,8 +195,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
 
     internal T Get<T>()
       where T : class {
-      var value = container.Get<T>();
-      return value;
+      return container.Get<T>();
     }
 
     internal bool TypeContainsAttribute<T>(Type type)
@@ -235,20 +231,14 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
           (interfaces.Contains(typeof(IComponent)) && TypeContainsAttribute<SessionScoped>(type));
 
         // Scopes are mutually exclusive; a type matching two of them aborts binding.
-        if (isApplicationScoped) {
-          if (isRequestScoped) {
-            throw new InvalidOperationException("A type cannot inherit from both IApplicationComponent and IRequestComponent");
-          }
+        if (isApplicationScoped && isRequestScoped) {
+          throw new InvalidOperationException("A type cannot inherit from both IApplicationComponent and IRequestComponent");
         }
-        if (isApplicationScoped) {
-          if (isSessionScoped) {
-            throw new InvalidOperationException("A type cannot inherit from both IApplicationComponent and ISessionComponent");
-          }
+        if (isApplicationScoped && isSessionScoped) {
+          throw new InvalidOperationException("A type cannot inherit from both IApplicationComponent and ISessionComponent");
         }
-        if (isRequestScoped) {
-          if (isSessionScoped) {
-            throw new InvalidOperationException("A type cannot inherit from both IRequestComponent and ISessionComponent");
-          }
+        if (isRequestScoped && isSessionScoped) {
+          throw new InvalidOperationException("A type cannot inherit from both IRequestComponent and ISessionComponent");
         }
 
         // The scope interface is added when absent so that GetComponents of that interface finds
@@ -284,7 +274,7 @@ namespace TelnoRo.WebStack.Modules.Container.Module {
     public override void Application_Start(HttpApplication httpApplication) {
 
       //create new container
-      container = new StandardKernel(new Ninject.Modules.INinjectModule[] { });
+      container = new StandardKernel();
 
       //create container bindings
       CreateContainerBindings();
