@@ -84,9 +84,7 @@ namespace TelnoRo.WebStack.Modules.Container {
 			}
 
 			// Returns the first ContainerModule found, or null when none is loaded.
-			return (from m in HttpContextProvider.Modules
-				where m is ContainerModule
-				select m).OfType<ContainerModule> ().FirstOrDefault ();
+			return HttpContextProvider.Modules.OfType<ContainerModule> ().FirstOrDefault ();
 		}
 	}
 }

@@ -81,8 +81,7 @@ namespace TelnoRo.WebStack.Modules.Container.Providers.ContainerFactory
         }
         public T Get<T>() where T : class
         {
-            var result = this.Container.Get<T>();
-            return result;
+            return this.Container.Get<T>();
         }
         public void RegisterTypeToInterfaces(Type fromType, Type[] interfaces)
         {
